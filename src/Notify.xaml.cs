@@ -113,6 +113,17 @@ namespace CP
     }
 
     /// <summary>
+    /// Screen edge that the taskbar is on.
+    /// </summary>
+    internal enum tpos
+    {
+        top,
+        left,
+        right,
+        bottom
+    }
+
+    /// <summary>
     /// UDP-класс
     /// </summary>
     public class UDP
@@ -174,9 +185,8 @@ namespace CP
             this.isUdpReceiver = isReceiver;
             this.udpIP = ip;
             this.Port = port;
-            // Binding to the port throws SocketException if it is already in use; ip is stored but
-            // not used for the binding.
-            udpReceiver = new UdpClient(port);
+            // Binding to the port throws SocketException if it is already in use.
+            udpReceiver = new UdpClient(new IPEndPoint(ip, port));
         }
 
         public UDP(bool isReceiver, int port)
