@@ -151,6 +151,11 @@ namespace CP
             cms.Items.Add(new ToolStripSeparator());
 
             mi1 = new ToolStripMenuItem();
+            mi1.Text = "Очистить";
+            mi1.Click += new EventHandler(clear_Click);
+            cms.Items.Add(mi1);
+
+            mi1 = new ToolStripMenuItem();
             mi1.Text = "Настройки";
             mi1.Click += new EventHandler(menu_item_config);
             cms.Items.Add(mi1);
@@ -401,6 +406,7 @@ namespace CP
 
                 history.PutToListView(BufferHistoryListView);
                 VirtualClipBoard_History.Add(VirtualClipBoard_History.Last().Key + 1, VirtualClipBoard_TARGET);
+                reload_tray();
                 if (isArrowSender)
                     notifyWindow.Show("Данные скопированы в буфер обмена");
             }
@@ -413,6 +419,7 @@ namespace CP
             VirtualClipBoard_History = new Dictionary<int, String>();
             VirtualClipBoard_TARGET = System.Windows.Clipboard.GetText();
             VirtualClipBoard_History.Add(1, VirtualClipBoard_TARGET);
+            reload_tray();
         }
         #endregion
 
@@ -700,6 +707,7 @@ namespace CP
                     VirtualClipBoard_History.Add(VirtualClipBoard_History.Last().Key + 1, VirtualClipBoard_TARGET);
                     this.Dispatcher.Invoke(new Action(() =>
                     {
+                        reload_tray();
                         notifyWindow.Show("Получены новые данные.");
                     }));
                 }
