@@ -43,6 +43,7 @@ namespace CP
 			XmlNodeList xnl;
 			xnl = xmlDoc.SelectNodes("//list/device");
 
+			Settings.Instance.SavedDevices.Clear();
 			if (xnl.Count != 0)
 			{
 				foreach (XmlNode xn in xnl)
@@ -62,6 +63,7 @@ namespace CP
 			if (xnl.Count != 0)
 			{
 				double top = 5;
+				canvas.Children.Clear();
 				canvas.Height = 0;
 				foreach (XmlNode xn in xnl)
 				{
@@ -188,9 +190,8 @@ namespace CP
 		{
 			System.Windows.Forms.FolderBrowserDialog openFileDialog1 = new System.Windows.Forms.FolderBrowserDialog();
 			
-			openFileDialog1.ShowDialog();
-			
-			(sender as TextBox).Text = openFileDialog1.SelectedPath;
+			if (openFileDialog1.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+				(sender as TextBox).Text = openFileDialog1.SelectedPath;
 		}
 
 		private void tb_KeyDown(object sender, KeyEventArgs e)
@@ -265,7 +266,11 @@ namespace CP
 						}
 						catch
 						{
-							xn.Attributes["Int"].Value = tb.Text;
+							uint number;
+							if (uint.TryParse(tb.Text, out number))
+								xn.Attributes["Int"].Value = tb.Text;
+							else // not a number: Update could not read it, so the saved value stays
+								tb.Text = xn.Attributes["Int"].Value;
 						}
 						break;
 					}

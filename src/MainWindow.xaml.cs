@@ -95,6 +95,9 @@ namespace CP
             this.Left = left;
             anim = new System.Windows.Media.Animation.DoubleAnimation(end, TimeSpan.FromSeconds(1));
 
+            // Settings.xml with the saved devices; until the first save there is none and the defaults stay.
+            try { Settings.Instance.Update(); }
+            catch (Exception) { }
             load_configs();
             reload_tray();
 

@@ -285,8 +285,19 @@ namespace CP
             // An out-of-range or negative "Int" value makes Convert throw, leaving the earlier
             // fields already overwritten.
             Instance.SizeClipboardHistory = Convert.ToUInt32(nodes[11].Attributes["Int"].Value);
-            // Saved devices are not read back here; only the CommonSettings section is reloaded.
             Instance.NotifyShowingTime = Convert.ToUInt16(nodes[12].Attributes["Int"].Value);            
+
+            //" Сопряжённые устройства: список заполняется без set-метода, чтобы не сохранять файл заново.
+            Instance.list.Clear();
+            foreach (System.Xml.XmlNode xn in xDoc.SelectNodes("//list/device"))
+            {
+                Instance.list.Add(new DeviceSetting
+                {
+                    Sending = Convert.ToBoolean(xn["Sending"].InnerText),
+                    Receiving = Convert.ToBoolean(xn["Receiving"].InnerText),
+                    DeviceName = xn["DeviceName"].InnerText
+                });
+            }
         }
     }
 }

@@ -68,7 +68,7 @@ namespace CP.Tests
         }
 
         [Fact]
-        public void SavedDevicesAreWrittenUnderListDevice()
+        public void SavedDevicesAreWrittenUnderListDeviceAndUpdateReadsThemBack()
         {
             DeviceSetting device = new DeviceSetting { Sending = true, Receiving = false, DeviceName = "PC-2" };
             Settings.Instance.SavedDevices = new List<DeviceSetting> { device };
@@ -80,6 +80,13 @@ namespace CP.Tests
             Assert.Equal("True", devices[0]["Sending"].InnerText);
             Assert.Equal("False", devices[0]["Receiving"].InnerText);
             Assert.Equal("PC-2", devices[0]["DeviceName"].InnerText);
+
+            Settings.Instance.SavedDevices.Clear();
+            Settings.Instance.Update();
+            DeviceSetting read = Assert.Single(Settings.Instance.SavedDevices);
+            Assert.True(read.Sending);
+            Assert.False(read.Receiving);
+            Assert.Equal("PC-2", read.DeviceName);
         }
 
         [Fact]
