@@ -223,14 +223,15 @@ namespace CP
         //Передача информации о файле
         public static void SendFileInfo(FileStream fs)
         {
-            fileDet.FILETYPE = fs.Name.Substring(fs.Name.Length - 3, 3);
-            fileDet.FILESIZE = fs.Length;
-            fileDet.FILENAME = System.IO.Path.GetFileName(fs.Name);
+            FileDetails details = new FileDetails();
+            details.FILETYPE = fs.Name.Substring(fs.Name.Length - 3, 3);
+            details.FILESIZE = fs.Length;
+            details.FILENAME = System.IO.Path.GetFileName(fs.Name);
             XmlSerializer serializer = new XmlSerializer(typeof(FileDetails));
             MemoryStream ms = new MemoryStream();
 
 
-            serializer.Serialize(ms, fileDet); // оболочка информации(Размер название тип в формате XML в байтовое представление)
+            serializer.Serialize(ms, details); // оболочка информации(Размер название тип в формате XML в байтовое представление)
 
             ms.Position = 0;
             byte[] mess = new byte[ms.Length];
@@ -248,6 +249,7 @@ namespace CP
                 udpSend.Send(mess, mess.Length, remoteIp); //отправка информации о файле
             }
 
+            udpSend.Close();
             ms.Close();
         }
 
@@ -260,13 +262,14 @@ namespace CP
             {
                 IPEndPoint remoteIp = new IPEndPoint(MainWindow.GLOVAL_ACCESS_IP[i], 9000);//создание интернет EndPoint
                 UdpClient udpSend = new UdpClient();//класс для отправки сообщения
+                ProgressWindow progressWnd = null;
                 try
                 {
                     if (mess.Length > 60000)
                     {
                         int i1 = (int)mess.Length / 60000;
                         int i2 = mess.Length - i1 * 60000;
-                        ProgressWindow progressWnd = new ProgressWindow();
+                        progressWnd = new ProgressWindow();
                         progressWnd.progress.Minimum = 0;
                         progressWnd.progress.Maximum = i1;
                         progressWnd.progressLabel.Content = "Отправка файла...";
@@ -292,11 +295,12 @@ namespace CP
                     else udpSend.Send(mess, mess.Length, remoteIp);
 
                 }
-                catch (Exception e) { }
+                catch (Exception e) { System.Windows.MessageBox.Show("Ошибка при отправке файла: " + e.Message); }
                 finally
                 {
                     fs.Close();
                     udpSend.Close();
+                    if (progressWnd != null) progressWnd.Close();
                 }
             }
         }
@@ -305,6 +309,7 @@ namespace CP
         {
             for (int i = 0; i < files.Count; i++)
             {
+                if (Directory.Exists(files[i])) continue; // a copied folder can't be opened as a file
                 FileStream fs = new FileStream(files[i], FileMode.Open, FileAccess.Read);
                 if (fs.Length > 134217728)
                 {
@@ -319,11 +324,11 @@ namespace CP
             }
         }
 
-        static private void GetFileDetails()//получение информации о файле
+        static private bool GetFileDetails()//получение информации о файле
         {               
             try
             {
-                udpReceiverForGetBufferMessages.Receive();//поллучаем сообщение                    
+                udpReceiverForGetBufferMessages.Receive(GLOVAL_ACCESS_IP);//поллучаем сообщение                    
                 byte[] mess = udpReceiverForGetBufferMessages.message;//берем байтовый массив полученного сообщения
                 
                 XmlSerializer serializer = new XmlSerializer(typeof(FileDetails));
@@ -332,11 +337,12 @@ namespace CP
                 ms.Position = 0;
                 XmlReader reader = XmlReader.Create(ms, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
                 fileDet = (FileDetails)serializer.Deserialize(reader);//по полученному байтсловый массиву едем в класс FileDetails и заполняем его поля полученными данными            
+                return true;
             }
-            catch (Exception e){}
+            catch (Exception e){ return false; }
         }
 
-        static public void ReceiveFile()//прием файла
+        static public bool ReceiveFile()//прием файла
         {
             FileStream fs = null;
             try
@@ -354,27 +360,28 @@ namespace CP
                     //мы в цикле получаем части файла
                     for (int i = 0; i < count; i++)
                     {
-                        udpReceiverForGetBufferMessages.Receive();
+                        udpReceiverForGetBufferMessages.Receive(GLOVAL_ACCESS_IP);
                         byte[] temp = udpReceiverForGetBufferMessages.message;
                         fs.Write(temp, 0, temp.Length);
                     }
 
-                    udpReceiverForGetBufferMessages.Receive();
+                    udpReceiverForGetBufferMessages.Receive(GLOVAL_ACCESS_IP);
                     byte[] temp_final = udpReceiverForGetBufferMessages.message;
                     fs.Write(temp_final, 0, temp_final.Length);
                 }
                 else
                 {
-                    udpReceiverForGetBufferMessages.Receive();
+                    udpReceiverForGetBufferMessages.Receive(GLOVAL_ACCESS_IP);
                     byte[] temp = udpReceiverForGetBufferMessages.message;
                     Directory.CreateDirectory("ReceivedFiles");
                     fs = new FileStream(GetReceivedFilePath(fileDet.FILENAME), FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
                     fs.Write(temp, 0, temp.Length);                    
                 }
+                return true;
             }
             catch (Exception ex) 
             {
-
+                return false;
             }
             finally
             {
@@ -395,7 +402,8 @@ namespace CP
         private void ClipboardChanged()
         {
             StringCollection files = System.Windows.Clipboard.GetFileDropList();
-            if (files.Count > 0)
+            // a file that RecvMessage has just put here (its name is VirtualClipBoard_TARGET) is not sent back
+            if (isArrowSender && files.Count > 0 && System.IO.Path.GetFileName(files[0]) != VirtualClipBoard_TARGET)
             {
                 this.sendFiles(files);
             }
@@ -405,7 +413,8 @@ namespace CP
                 history.Add(VirtualClipBoard_TARGET);
 
                 // send data
-                for (int i = 0; i < GLOVAL_ACCESS_IP.Count; i++) UDP.Send(VirtualClipBoard_TARGET, GLOVAL_ACCESS_IP[i], 9000);
+                if (isArrowSender)
+                    for (int i = 0; i < GLOVAL_ACCESS_IP.Count; i++) UDP.Send(VirtualClipBoard_TARGET, GLOVAL_ACCESS_IP[i], 9000);
 
                 history.PutToListView(BufferHistoryListView);
                 VirtualClipBoard_History.Add(VirtualClipBoard_History.Last().Key + 1, VirtualClipBoard_TARGET);
@@ -667,7 +676,7 @@ namespace CP
             System.Net.IPHostEntry myIP = Dns.GetHostByName(myhost);
             while (true)
             {
-                udpReceiverForGetBufferMessages.Receive();
+                udpReceiverForGetBufferMessages.Receive(GLOVAL_ACCESS_IP);
                 if (udpReceiverForGetBufferMessages.IsRecive)
                 {
                     byte[] mess = udpReceiverForGetBufferMessages.message;
@@ -677,24 +686,22 @@ namespace CP
                     if (Encoding.Default.GetString(mess) == cmp_string)
                     {
                         //если файл то получаем информацию о нем                    
-                        MainWindow.GetFileDetails();
+                        if (!MainWindow.GetFileDetails()) continue;
                         //Получаем сам файл 
-                        MainWindow.ReceiveFile();
+                        if (!MainWindow.ReceiveFile()) continue;
+
+                        //записываем в историю; ClipboardChanged не отправляет обратно файл с этим именем
+                        VirtualClipBoard_TARGET = fileDet.FILENAME;
 
                         this.Dispatcher.Invoke(new Action(() =>
                         {
                             //кладем его в буфер обмена
-                            System.Windows.Clipboard.SetFileDropList(new StringCollection() { System.IO.Path.GetFullPath("ReceivedFiles\\" + fileDet.FILENAME) });
+                            System.Windows.Clipboard.SetFileDropList(new StringCollection() { GetReceivedFilePath(fileDet.FILENAME) });
                         }));
-
-                        //записываем в историю
-                        VirtualClipBoard_TARGET = fileDet.FILENAME;
-                        history.Add(VirtualClipBoard_TARGET);
                     }
                     else
                     {
                         VirtualClipBoard_TARGET = Encoding.Default.GetString(udpReceiverForGetBufferMessages.message);
-                        history.Add(VirtualClipBoard_TARGET);
                     }
                     if (isAutoCopyToClipboard)
                     {
@@ -705,11 +712,12 @@ namespace CP
                     }
                     BufferHistoryListView.Dispatcher.Invoke(new Action(() =>
                     {
+                        history.Add(VirtualClipBoard_TARGET);
                         history.PutToListView(BufferHistoryListView);                        
                     }));
-                    VirtualClipBoard_History.Add(VirtualClipBoard_History.Last().Key + 1, VirtualClipBoard_TARGET);
                     this.Dispatcher.Invoke(new Action(() =>
                     {
+                        VirtualClipBoard_History.Add(VirtualClipBoard_History.Last().Key + 1, VirtualClipBoard_TARGET);
                         reload_tray();
                         notifyWindow.Show("Получены новые данные.");
                     }));
@@ -759,6 +767,11 @@ namespace CP
                     threadReceiver.Abort();
                 if (threadIdentityReceiver != null)
                     threadIdentityReceiver.Abort();
+                // A thread blocked in Receive takes the abort only when the call returns: closing its socket ends the call.
+                udpReceiverForGetBufferMessages.Close();
+                udpReceiverForGetBufferMessages = new UDP(true, 9000);
+                udpReceiverForGetRequest.Close();
+                udpReceiverForGetRequest = new UDP(true, 9001);
                 isArrowReciever = false;
                 ellipseReciever.Stroke = new SolidColorBrush(System.Windows.Media.Color.FromArgb(100, 146, 149, 147));
                 arrowReciever_image.Source = new BitmapImage(new Uri("Resources/arrow_down.png", UriKind.Relative));

@@ -1,5 +1,6 @@
 namespace CP
 {
+    using System.Collections.Generic;
     using System.Net;
     using System.Net.Sockets;
     using System.Text;
@@ -206,6 +207,19 @@ namespace CP
             message = udpReceiver.Receive(ref ipSender);
             // isReceive is never reset, so after the first message it stays true for later calls.
             isReceive = true;
+        }
+
+        /// <summary>
+        /// Приём сообщения с одного из адресов senders; сообщения с других адресов отбрасываются
+        /// </summary>
+        /// <param name="senders">Адреса, от которых принимаются сообщения</param>
+        public void Receive(List<IPAddress> senders)
+        {
+            do
+            {
+                Receive();
+            }
+            while (!senders.Contains(ipSender.Address));
         }
 
         /// <summary>

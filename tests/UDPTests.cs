@@ -1,5 +1,6 @@
 namespace CP.Tests
 {
+    using System.Collections.Generic;
     using System.Net;
     using System.Net.Sockets;
     using System.Text;
@@ -23,6 +24,26 @@ namespace CP.Tests
                 Assert.Equal("Привет", Encoding.Default.GetString(receiver.message));
                 Assert.Equal(IPAddress.Loopback, receiver.ipSender.Address);
                 Assert.True(receiver.IsRecive);
+            }
+            finally
+            {
+                receiver.Close();
+            }
+        }
+
+        [Fact]
+        public void ReceiveFromFoundDevicesDropsTextsFromOtherAddresses()
+        {
+            UDP receiver = new UDP(true, IPAddress.Loopback, 19004);
+            try
+            {
+                receiver.SetRecieveTimeout(500);
+                UDP.Send("чужой", IPAddress.Loopback, 19004);
+                Assert.Throws<SocketException>(() => receiver.Receive(new List<IPAddress>()));
+
+                UDP.Send("свой", IPAddress.Loopback, 19004);
+                receiver.Receive(new List<IPAddress> { IPAddress.Loopback });
+                Assert.Equal("свой", Encoding.Default.GetString(receiver.message));
             }
             finally
             {
