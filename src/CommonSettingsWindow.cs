@@ -21,7 +21,7 @@ namespace CP
 		{
 			InitializeComponent();
 			
-			imgBack.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.back.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+			imgBack.Source = SettingsWindow.CreateBitmapSource(Properties.Resources.back);
 
 			try
 			{
@@ -378,12 +378,12 @@ namespace CP
 
 		private void imgBack_MouseEnter(object sender, MouseEventArgs e)
 		{
-			imgBack.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.back2.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+			imgBack.Source = SettingsWindow.CreateBitmapSource(Properties.Resources.back2);
 		}
 
 		private void imgBack_MouseLeave(object sender, MouseEventArgs e)
 		{
-			imgBack.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(Properties.Resources.back.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+			imgBack.Source = SettingsWindow.CreateBitmapSource(Properties.Resources.back);
 		}
 
 	}

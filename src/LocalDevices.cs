@@ -32,6 +32,7 @@ namespace CP
 				IPEndPoint ep = new IPEndPoint(broadcast, 9001);
 
 				sock.SendTo(sendbuf, ep);
+				sock.Close();
 
 				MainWindow.udpReceiverForGetResponse.SetRecieveTimeout(5000);
 
@@ -82,6 +83,10 @@ namespace CP
 					}));
 					return;
 				}
+				LocalDevicesListView.Dispatcher.Invoke(new Action(delegate
+				{
+					StateSearchingLabel.Content = "Ошибка поиска: " + e.Message;
+				}));
 			}
 			refreshImage.Dispatcher.Invoke(new Action(delegate
 			{

@@ -1,6 +1,7 @@
 namespace CP
 {
     using System;
+    using System.Runtime.InteropServices;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
@@ -12,12 +13,29 @@ namespace CP
     /// </summary>
     public partial class SettingsWindow : Window
     {
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public SettingsWindow()
         {
             this.InitializeComponent();
-            // A new HBITMAP is created on every call and never released, so each image swap
-            // allocates a GDI handle.
-            imgBack.Source = Imaging.CreateBitmapSourceFromHBitmap(CP.Properties.Resources.back.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            imgBack.Source = CreateBitmapSource(CP.Properties.Resources.back);
+        }
+
+        /// <summary>
+        /// Copies a resource bitmap into an image source and deletes the HBITMAP that the copy is made from.
+        /// </summary>
+        internal static BitmapSource CreateBitmapSource(System.Drawing.Bitmap bitmap)
+        {
+            IntPtr hBitmap = bitmap.GetHbitmap();
+            try
+            {
+                return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
 
         private void Button_Click_2(object sender, RoutedEventArgs e)
@@ -37,12 +55,12 @@ namespace CP
         {
             // The hover image back2 replaces back while the pointer is over the image; MouseLeave
             // restores it.
-            imgBack.Source = Imaging.CreateBitmapSourceFromHBitmap(CP.Properties.Resources.back2.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            imgBack.Source = CreateBitmapSource(CP.Properties.Resources.back2);
         }
 
         private void imgBack_MouseLeave(object sender, MouseEventArgs e)
         {
-            imgBack.Source = Imaging.CreateBitmapSourceFromHBitmap(CP.Properties.Resources.back.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            imgBack.Source = CreateBitmapSource(CP.Properties.Resources.back);
         }
     }
 }

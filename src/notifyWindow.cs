@@ -94,9 +94,16 @@ namespace CP
 		}
 
 
+		DispatcherTimer time;
+
 		private void win2_IsVisibleChanged_1(object sender, DependencyPropertyChangedEventArgs e)
 		{
-			DispatcherTimer time = new DispatcherTimer();
+			// the timer of the last showing stops when the window is hidden or closed
+			if (time != null)
+				time.Stop();
+			if (!IsVisible)
+				return;
+			time = new DispatcherTimer();
 			time.Tick += new EventHandler(AnimationClosing);
 			time.Interval = new TimeSpan(0, 0, 5);
 			time.Start();
