@@ -27,7 +27,7 @@ namespace CP
 				Socket sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 				sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, true);
 
-				IPAddress broadcast = IPAddress.Parse("255.255.255.255");
+				IPAddress broadcast = IPAddress.Broadcast;
 				byte[] sendbuf = Encoding.Default.GetBytes("secret");
 				IPEndPoint ep = new IPEndPoint(broadcast, 9001);
 
@@ -66,7 +66,7 @@ namespace CP
 			}
 			catch (SocketException e)
 			{
-				if (e.ErrorCode == 10060) // The operation has timed out.
+				if (e.SocketErrorCode == SocketError.TimedOut)
 				{
 					LocalDevicesListView.Dispatcher.Invoke(new Action(delegate
 					{

@@ -52,7 +52,7 @@ namespace CP.Tests
         }
 
         [Fact]
-        public void ReceiveWithNothingSentTimesOutWithErrorCode10060()
+        public void ReceiveWithNothingSentTimesOut()
         {
             UDP receiver = new UDP(true, IPAddress.Loopback, 19002);
             try
@@ -60,7 +60,7 @@ namespace CP.Tests
                 receiver.SetRecieveTimeout(200);
 
                 SocketException e = Assert.Throws<SocketException>(() => receiver.Receive());
-                Assert.Equal(10060, e.ErrorCode);
+                Assert.Equal(SocketError.TimedOut, e.SocketErrorCode);
                 Assert.False(receiver.IsRecive);
             }
             finally
