@@ -267,7 +267,7 @@ namespace CP
                 {
                     if (mess.Length > 60000)
                     {
-                        int i1 = (int)mess.Length / 60000;
+                        int i1 = mess.Length / 60000;
                         int i2 = mess.Length - i1 * 60000;
                         progressWnd = new ProgressWindow();
                         progressWnd.progress.Minimum = 0;
@@ -339,7 +339,7 @@ namespace CP
                 fileDet = (FileDetails)serializer.Deserialize(reader);//по полученному байтсловый массиву едем в класс FileDetails и заполняем его поля полученными данными            
                 return true;
             }
-            catch (Exception e){ return false; }
+            catch (Exception) { return false; }
         }
 
         static public bool ReceiveFile()//прием файла
@@ -352,7 +352,6 @@ namespace CP
                 {
                     int count = (int)filesize / 60000;//разбиваем файл на части по 60000
                     int i2 = (int)filesize - count * 60000;
-                    int mess_count = 0;
 
                     DirectoryInfo dir = new DirectoryInfo("ReceivedFiles");
                     if (!dir.Exists) dir.Create();
@@ -379,7 +378,7 @@ namespace CP
                 }
                 return true;
             }
-            catch (Exception ex) 
+            catch (Exception)
             {
                 return false;
             }
@@ -672,8 +671,6 @@ namespace CP
 
         private void RecvMessage()
         {
-            string myhost = System.Net.Dns.GetHostName();
-            System.Net.IPHostEntry myIP = Dns.GetHostByName(myhost);
             while (true)
             {
                 udpReceiverForGetBufferMessages.Receive(GLOVAL_ACCESS_IP);
@@ -730,7 +727,6 @@ namespace CP
             try
             {
                 string myhost = System.Net.Dns.GetHostName();
-                System.Net.IPHostEntry myIP = Dns.GetHostByName(myhost);
                 while (true)
                 {
                     udpReceiverForGetRequest.Receive();
@@ -741,12 +737,12 @@ namespace CP
                         String recievedMess = Encoding.Default.GetString(udpReceiverForGetRequest.message);
                         if (recievedMess == "secret")
                         {
-                            UDP.Send(Encoding.Default.GetString(Encoding.Default.GetBytes(myhost)), recievedIP, 9002);
+                            UDP.Send(myhost, recievedIP, 9002);
                         }
                     }
                 }
             }
-            catch (Exception ex) { }
+            catch (Exception) { }
         }
 
         private void arrowReciever_image_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)

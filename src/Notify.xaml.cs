@@ -48,7 +48,7 @@ namespace CP
                 case tpos.right:
                     // The popup starts just past the right edge of the work area and slides left
                     // until its right side meets that edge.
-                    this.left = (int)this.waw;
+                    this.left = this.waw;
                     this.top = this.ph - height;
                     this.prop = Window.LeftProperty;
                     this.end = this.waw - width;
@@ -234,7 +234,7 @@ namespace CP
             IPEndPoint endPoint = new IPEndPoint(ip, port);
             // UDP gives no delivery confirmation; the returned byte count only reflects what was
             // handed to the socket.
-            var ignored = udpClient.Send(message, message.Length, endPoint);
+            udpClient.Send(message, message.Length, endPoint);
             //" Закрываем соединение с помощью метода Close.
             udpClient.Close();
         }
@@ -252,7 +252,7 @@ namespace CP
             // Encoding.Default is the system ANSI code page, so the receiving side must decode
             // with the same code page to get matching text.
             byte[] bytes = Encoding.Default.GetBytes(message);
-            var ignored = udpClient.Send(bytes, bytes.Length, endPoint);
+            udpClient.Send(bytes, bytes.Length, endPoint);
             //" Закрываем соединение с помощью метода Close.
             udpClient.Close();
         }

@@ -22,7 +22,7 @@ namespace CP
 
 		public static void Show(string text)
 		{
-			notifyWindow w = new notifyWindow(text);
+			new notifyWindow(text);
 		}
 
 		public notifyWindow(string text)
@@ -35,7 +35,7 @@ namespace CP
 			Top = top;
 			Left = left;
 
-			anim = new DoubleAnimation((double)end, new Duration(TimeSpan.FromSeconds(1)));
+			anim = new DoubleAnimation(end, new Duration(TimeSpan.FromSeconds(1)));
 			Topmost = true;
 
 			label.Content = text;
