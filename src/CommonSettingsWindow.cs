@@ -188,10 +188,10 @@ namespace CP
 
 		private void tb_GotFocus(object sender, RoutedEventArgs e)
 		{
-			System.Windows.Forms.FolderBrowserDialog openFileDialog1 = new System.Windows.Forms.FolderBrowserDialog();
+			System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
 			
-			if (openFileDialog1.ShowDialog() == System.Windows.Forms.DialogResult.OK)
-				(sender as TextBox).Text = openFileDialog1.SelectedPath;
+			if (folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+				(sender as TextBox).Text = folderBrowserDialog.SelectedPath;
 		}
 
 		private void tb_KeyDown(object sender, KeyEventArgs e)

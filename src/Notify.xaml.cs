@@ -106,9 +106,9 @@ namespace CP
             }
             else if (this.pw > this.waw)
             {
-                // Any case not matched above, including no visible taskbar, falls back to bottom.
                 this.pos = tpos.right;
             }
+            // Any case not matched above, including no visible taskbar, falls back to bottom.
             else this.pos = tpos.bottom;
         }
     }
